@@ -1,7 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 namespace jm_ocr_auto
 {
@@ -31,6 +37,55 @@ namespace jm_ocr_auto
             return File.Exists(path) ? File.ReadAllText(path).Trim() : null;
         }
 
+        static string NewWorkingFolder(params string[] standIns)
+        {
+            string dir = NewFolder(standIns);
+            Directory.SetCurrentDirectory(dir);
+            return dir;
+        }
+
+        static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        static HttpListener ListenAsSite()
+        {
+            Form1.siteurl = "http://127.0.0.1:" + FreePort() + "/";
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(Form1.siteurl);
+            listener.Start();
+            return listener;
+        }
+
+        static string Received(HttpListener listener)
+        {
+            Task<HttpListenerContext> next = listener.GetContextAsync();
+            Assert.True(next.Wait(10000));
+            HttpListenerContext context = next.Result;
+            Assert.Equal("POST /user/pcapp/errlogtxt.php", context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath);
+            string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+            context.Response.Close();
+            return body;
+        }
+
+        // MessageBox.Show blocks; the timer answers the notice with OK from its modal loop.
+        static void AnswerNoticeWithOk()
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 300;
+            timer.Tick += (sender, e) =>
+            {
+                timer.Stop();
+                Application.OpenForms[0].AcceptButton.PerformClick();
+            };
+            timer.Start();
+        }
+
         [Fact]
         public void LaunchStartsTheOcrProgramAndExits()
         {
@@ -45,6 +100,103 @@ namespace jm_ocr_auto
                 Assert.Equal(0, launcher.ExitCode);
             }
             Assert.Equal("ocr_beldarex_x64.exe", WaitForStarted(dir));
+        }
+
+        [Fact]
+        public void ErrLogPostSendsOneLineCutTo1000Characters()
+        {
+            using (HttpListener listener = ListenAsSite())
+            {
+                string value = "a\r\nb" + new string('x', 1003);
+                Form1.ErrLogPost("ex", value);
+                Assert.Equal("ex=ok&value=1.0.0.0&v=a  b" + new string('x', 996), Received(listener));
+            }
+        }
+
+        [Fact]
+        public void ErrLogPostSwallowsAFailedPost()
+        {
+            Form1.siteurl = "http://127.0.0.1:" + FreePort() + "/";
+            Form1.ErrLogPost("ex", "nobody listens");
+        }
+
+        [Fact]
+        public void UpdateSoftStartsNothingWhenNpoiIsThere()
+        {
+            string dir = NewWorkingFolder("AutoUpdater.exe");
+            File.WriteAllBytes("NPOI.dll", new byte[0]);
+            Assert.False(Form1.UpdateSoft());
+            Thread.Sleep(1000);
+            Assert.False(File.Exists(Path.Combine(dir, "started.txt")));
+        }
+
+        [Fact]
+        public void UpdateSoftStartsTheUpdaterWhenNpoiIsMissing()
+        {
+            string dir = NewWorkingFolder("AutoUpdater.exe");
+            AnswerNoticeWithOk();
+            Assert.True(Form1.UpdateSoft());
+            Assert.Equal("AutoUpdater.exe null https://soft.ocrvendor.example/dll/ocr_beldarex_setup_auto.zip true", WaitForStarted(dir));
+        }
+
+        [Fact]
+        public void UpdateSoftPostsTheExceptionWhenTheUpdaterCannotStart()
+        {
+            NewWorkingFolder();
+            using (HttpListener listener = ListenAsSite())
+            {
+                AnswerNoticeWithOk();
+                Assert.True(Form1.UpdateSoft());
+                string body = Received(listener);
+                Assert.StartsWith("ex=ok&value=1.0.0.0&v=", body);
+                Assert.Contains("Exception", body);
+                Assert.DoesNotContain("\n", body);
+            }
+        }
+
+        [Fact]
+        public void ProcessStartExeStartsNothingWithoutTheOcrProgram()
+        {
+            string dir = NewWorkingFolder("ocr_beldarex_x64.exe");
+            Form1.ProcessStartExe();
+            Thread.Sleep(1000);
+            Assert.False(File.Exists(Path.Combine(dir, "started.txt")));
+        }
+
+        [Fact]
+        public void Get45PlusFromRegistryReadsTheReleaseDword()
+        {
+            string path = "SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Full\\";
+            RegistryKey machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+            Form1 form = (Form1)FormatterServices.GetUninitializedObject(typeof(Form1));
+            machine.DeleteSubKeyTree(path, false);
+            Assert.Equal(1, form.Get45PlusFromRegistry());
+            try
+            {
+                using (RegistryKey key = machine.CreateSubKey(path))
+                {
+                    key.SetValue("Release", 528040, RegistryValueKind.DWord);
+                }
+                Assert.Equal(528040, form.Get45PlusFromRegistry());
+            }
+            finally
+            {
+                machine.DeleteSubKeyTree(path, false);
+            }
+        }
+
+        [Fact]
+        public void NoNetShowPostsAndStartsTheSetup()
+        {
+            string dir = NewWorkingFolder("setup_102249303_9510044.exe");
+            Form1 form = (Form1)FormatterServices.GetUninitializedObject(typeof(Form1));
+            using (HttpListener listener = ListenAsSite())
+            {
+                AnswerNoticeWithOk();
+                form.NoNetShow();
+                Assert.Equal("notNet=ok&value=1.0.0.0&v=", Received(listener));
+            }
+            Assert.Equal("setup_102249303_9510044.exe", WaitForStarted(dir));
         }
     }
 }

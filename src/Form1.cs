@@ -135,10 +135,10 @@ namespace jm_ocr_auto
         {
             Process psproce = null;
             bool isWin64 = Environment.Is64BitOperatingSystem;
-            // Only ocr_beldarex.exe is checked, but 64-bit systems start ocr_beldarex_x64.exe.
+            // 64-bit systems start ocr_beldarex_x64.exe when it is there, else ocr_beldarex.exe.
             if (File.Exists(ocrexe + ".exe"))
             {
-                if (isWin64)
+                if (isWin64 && File.Exists(ocrexe + "_x64.exe"))
                 {
                     psproce = System.Diagnostics.Process.Start(ocrexe + "_x64.exe");
                 }

@@ -155,12 +155,15 @@ namespace jm_ocr_auto
         }
 
         [Fact]
-        public void ProcessStartExeStartsNothingWithoutTheOcrProgram()
+        public void ProcessStartExeStartsTheOcrProgramThatIsThere()
         {
             string dir = NewWorkingFolder("ocr_beldarex_x64.exe");
             Form1.ProcessStartExe();
             Thread.Sleep(1000);
             Assert.False(File.Exists(Path.Combine(dir, "started.txt")));
+            dir = NewWorkingFolder("ocr_beldarex.exe");
+            Form1.ProcessStartExe();
+            Assert.Equal("ocr_beldarex.exe", WaitForStarted(dir));
         }
 
         [Fact]

@@ -90,6 +90,8 @@ namespace jm_ocr_auto
                     request.ContentLength = postData.Length;
                     Stream newStream = request.GetRequestStream();
                     newStream.Write(postData, 0, postData.Length);
+                    newStream.Close();
+                    request.GetResponse().Close();
             }
             catch
             {

@@ -62,15 +62,23 @@ namespace jm_ocr_auto
             return listener;
         }
 
-        static string Received(HttpListener listener)
+        // The log waits for the answer, so the site answers on another thread.
+        static Task<string> Receive(HttpListener listener)
         {
-            Task<HttpListenerContext> next = listener.GetContextAsync();
-            Assert.True(next.Wait(10000));
-            HttpListenerContext context = next.Result;
-            Assert.Equal("POST /user/pcapp/errlogtxt.php", context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath);
-            string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-            context.Response.Close();
-            return body;
+            return listener.GetContextAsync().ContinueWith(next =>
+            {
+                HttpListenerContext context = next.Result;
+                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                context.Response.Close();
+                return context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + body;
+            });
+        }
+
+        static string Received(Task<string> received)
+        {
+            Assert.True(received.Wait(10000));
+            Assert.StartsWith("POST /user/pcapp/errlogtxt.php ", received.Result);
+            return received.Result.Substring("POST /user/pcapp/errlogtxt.php ".Length);
         }
 
         // MessageBox.Show blocks; the timer answers the notice with OK from its modal loop.
@@ -107,9 +115,9 @@ namespace jm_ocr_auto
         {
             using (HttpListener listener = ListenAsSite())
             {
-                string value = "a\r\nb" + new string('x', 1003);
-                Form1.ErrLogPost("ex", value);
-                Assert.Equal("ex=ok&value=1.0.0.0&v=a  b" + new string('x', 996), Received(listener));
+                Task<string> received = Receive(listener);
+                Form1.ErrLogPost("ex", "a\r\nb" + new string('x', 1003));
+                Assert.Equal("ex=ok&value=1.0.0.0&v=a  b" + new string('x', 996), Received(received));
             }
         }
 
@@ -145,9 +153,10 @@ namespace jm_ocr_auto
             NewWorkingFolder();
             using (HttpListener listener = ListenAsSite())
             {
+                Task<string> received = Receive(listener);
                 AnswerNoticeWithOk();
                 Assert.True(Form1.UpdateSoft());
-                string body = Received(listener);
+                string body = Received(received);
                 Assert.StartsWith("ex=ok&value=1.0.0.0&v=", body);
                 Assert.Contains("Exception", body);
                 Assert.DoesNotContain("\n", body);
@@ -195,9 +204,10 @@ namespace jm_ocr_auto
             Form1 form = (Form1)FormatterServices.GetUninitializedObject(typeof(Form1));
             using (HttpListener listener = ListenAsSite())
             {
+                Task<string> received = Receive(listener);
                 AnswerNoticeWithOk();
                 form.NoNetShow();
-                Assert.Equal("notNet=ok&value=1.0.0.0&v=", Received(listener));
+                Assert.Equal("notNet=ok&value=1.0.0.0&v=", Received(received));
             }
             Assert.Equal("setup_102249303_9510044.exe", WaitForStarted(dir));
         }

@@ -78,9 +78,9 @@ namespace jm_ocr_auto
                 {
                     poststr = poststr.Substring(0, 1000);
                 }
-                // The body reads "setups=ok&value=version&v=poststr"; ErrLogPost("auto") sends
-                // "auto=ok&value=<version>&v=".
-                byte[] postData = Encoding.UTF8.GetBytes(setups + "=ok&value=" + ver + "&v=" + poststr);
+                // The body reads "setups=ok&value=version&v=poststr", poststr URL-encoded;
+                // ErrLogPost("auto") sends "auto=ok&value=<version>&v=".
+                byte[] postData = Encoding.UTF8.GetBytes(setups + "=ok&value=" + ver + "&v=" + WebUtility.UrlEncode(poststr));
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
                     ServicePointManager.DefaultConnectionLimit = 50;

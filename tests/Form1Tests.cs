@@ -117,7 +117,7 @@ namespace jm_ocr_auto
             {
                 Task<string> received = Receive(listener);
                 Form1.ErrLogPost("ex", "a\r\nb" + new string('x', 1003));
-                Assert.Equal("ex=ok&value=1.0.0.0&v=a  b" + new string('x', 996), Received(received));
+                Assert.Equal("ex=ok&value=1.0.0.0&v=a++b" + new string('x', 996), Received(received));
             }
         }
 

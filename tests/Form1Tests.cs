@@ -70,15 +70,15 @@ namespace jm_ocr_auto
                 HttpListenerContext context = next.Result;
                 string body = new StreamReader(context.Request.InputStream).ReadToEnd();
                 context.Response.Close();
-                return context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + body;
+                Assert.Equal("POST /user/pcapp/errlogtxt.php", context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath);
+                return body;
             });
         }
 
         static string Received(Task<string> received)
         {
             Assert.True(received.Wait(10000));
-            Assert.StartsWith("POST /user/pcapp/errlogtxt.php ", received.Result);
-            return received.Result.Substring("POST /user/pcapp/errlogtxt.php ".Length);
+            return received.Result;
         }
 
         // MessageBox.Show blocks; the timer answers the notice with OK from its modal loop.

@@ -135,18 +135,17 @@ namespace jm_ocr_auto
         }
         public static void ProcessStartExe()
         {
-            Process psproce = null;
             bool isWin64 = Environment.Is64BitOperatingSystem;
             // 64-bit systems start ocr_beldarex_x64.exe when it is there, else ocr_beldarex.exe.
             if (File.Exists(ocrexe + ".exe"))
             {
                 if (isWin64 && File.Exists(ocrexe + "_x64.exe"))
                 {
-                    psproce = System.Diagnostics.Process.Start(ocrexe + "_x64.exe");
+                    System.Diagnostics.Process.Start(ocrexe + "_x64.exe");
                 }
                 else
                 {
-                    psproce = System.Diagnostics.Process.Start(ocrexe + ".exe");
+                    System.Diagnostics.Process.Start(ocrexe + ".exe");
                 }
 
             }

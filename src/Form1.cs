@@ -71,10 +71,9 @@ namespace jm_ocr_auto
                 // Line breaks become spaces so the logged value stays on one line.
                 poststr = Regex.Replace(poststr, @"\n", " ");
                 poststr = Regex.Replace(poststr, @"\r", " ");
-                int postLen = poststr.Length;
                 // Strings of 1001 to 1006 characters pass unchanged; longer ones are cut to 1000,
                 // so 1007 becomes 1000.
-                if (postLen > 1006)
+                if (poststr.Length > 1006)
                 {
                     poststr = poststr.Substring(0, 1000);
                 }
@@ -114,7 +113,6 @@ namespace jm_ocr_auto
             {
                 string msg = "温馨提示";
                 string note = "程序即将下载最新的初始依赖组件。";
-                bool res = true;
                 try
                 {
                     DialogResult r = MessageBox.Show(note, msg, MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -129,7 +127,7 @@ namespace jm_ocr_auto
                 {
                     ErrLogPost("ex", "" + ex);
                 }
-                return res;
+                return true;
 
             }
         }
